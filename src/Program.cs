@@ -44,7 +44,7 @@ namespace FixLdapUsers
             foreach (DataRow row in table.Rows)
             {
                 // An account not found in the domain comes back as an empty string, and the update
-                // loop still writes it.
+                // loop skips it.
                 row["secureid"] = getSID(row["username"].ToString());
             }
 
@@ -52,7 +52,10 @@ namespace FixLdapUsers
             //Update Users
             foreach (DataRow row in table.Rows)
             {
-                updateLdapUser(row["userid"].ToString(), row["username"].ToString(), row["secureid"].ToString());
+                if (row["secureid"].ToString() != "")
+                {
+                    updateLdapUser(row["userid"].ToString(), row["username"].ToString(), row["secureid"].ToString());
+                }
             }
 
 
