@@ -72,12 +72,15 @@ namespace FixLdapUsers
             Console.WriteLine("Getting SID for user " + username + "...");
             string sid = "";
 
-            PrincipalContext ctx = new PrincipalContext(ContextType.Domain);
-            UserPrincipal u = UserPrincipal.FindByIdentity(ctx, username);
-
-            if (u != null)
+            using (PrincipalContext ctx = new PrincipalContext(ContextType.Domain))
             {
-                sid = u.Sid.ToString();
+                using (UserPrincipal u = UserPrincipal.FindByIdentity(ctx, username))
+                {
+                    if (u != null)
+                    {
+                        sid = u.Sid.ToString();
+                    }
+                }
             }
 
             Console.WriteLine("Done");

@@ -11,14 +11,19 @@ namespace System.DirectoryServices.AccountManagement
         Domain
     }
 
-    public class PrincipalContext
+    public class PrincipalContext : IDisposable
     {
         public PrincipalContext(ContextType contextType)
         {
         }
+
+        // No connection is held: each lookup opens and closes the file itself.
+        public void Dispose()
+        {
+        }
     }
 
-    public class UserPrincipal
+    public class UserPrincipal : IDisposable
     {
         // The SID as written: Program only calls its ToString().
         public string Sid { get; private set; }
@@ -30,6 +35,10 @@ namespace System.DirectoryServices.AccountManagement
                 .Where(account => string.Equals(account[0], identityValue, StringComparison.OrdinalIgnoreCase))
                 .Select(account => new UserPrincipal { Sid = account[1] })
                 .FirstOrDefault();
+        }
+
+        public void Dispose()
+        {
         }
     }
 }
